@@ -125,6 +125,7 @@ namespace AimoEffect
         ClickImpulseEventBouncy clickImpulseEvent;
         EasyShiftEventBouncy easyShiftEvent;
         DpiEvent dpiEvent;
+        CircleMuteEvent circleMuteEvent;
 
         public AimoEffect()
         {
@@ -174,6 +175,7 @@ namespace AimoEffect
             clickImpulseEvent = new ClickImpulseEventBouncy(SPids);
             easyShiftEvent = new EasyShiftEventBouncy(SPids);
             dpiEvent = new DpiEvent(SPids);
+            circleMuteEvent = new CircleMuteEvent(SPids);
 
             Helpers.Output("Init Done");
         }
@@ -198,12 +200,18 @@ namespace AimoEffect
                 clickImpulseEvent.UpdatePIDs(sPids);
                 easyShiftEvent.UpdatePIDs(sPids);
                 dpiEvent.UpdatePIDs(sPids);
+                circleMuteEvent.UpdatePIDs(sPids);
             }
         }
 
         public void Reset()
         {         
             Logger.Write(Logger.Level.DEBUG, "AimoEffect.Reset()");
+            lock (threadLock)
+            {
+                frameBuffer.Clear();
+                light = new LightContainer(this, threadLock);
+            }
         }
 
         public bool ResetB()
@@ -274,6 +282,12 @@ namespace AimoEffect
 
         public void SetSpeed(byte pSpeed)
         {
+            lock (threadLock)
+            {
+                fSpeed = pSpeed / 10.0f;
+            }
+
+            Logger.Write(Logger.Level.DEBUG, "AimoEffect::SetSpeed Set speed to: {0}; given parameter was: {1}", fSpeed, (int)pSpeed);
         }
 
         public void SetBrightness(byte pBrightness)
@@ -295,14 +309,21 @@ namespace AimoEffect
 
         public void SetColorTheme(byte pMinR, byte pMinG, byte pMinB, byte pMaxR, byte pMaxG, byte pMaxB, float pSpeed)
         {
+            SetColorTheme(new Color(pMinR, pMinG, pMinB, 255), new Color(pMaxR, pMaxG, pMaxB, 255), pSpeed);
         }
 
         public void SetColorTheme(byte pMinR, byte pMinG, byte pMinB, byte pMaxR, byte pMaxG, byte pMaxB)
         {
+            SetColorTheme(new Color(pMinR, pMinG, pMinB, 255), new Color(pMaxR, pMaxG, pMaxB, 255));
         }
 
         public void SetColorTheme(Color min, Color max, float pSpeed = 0.5f)
         {
+            lock (threadLock)
+            {
+                cMin = min;
+                cMax = max;
+            }
         }
 
         public byte GetElement(int elementNum)
@@ -370,6 +391,8 @@ namespace AimoEffect
                             playing[_EVENT_CLICK] = !clickImpulseEvent.Tick();
                         if (playing[_EVENT_EASY_SHIFT])
                             playing[_EVENT_EASY_SHIFT] = !easyShiftEvent.Tick();
+                        if (playing[_EVENT_MUTE])
+                            playing[_EVENT_MUTE] = !circleMuteEvent.Tick();
 
                         for (int i = 0; i < size.Height; ++i)
                         {
@@ -458,6 +481,24 @@ namespace AimoEffect
                                     }
                                 }
 
+                                // MUTE
+                                if (playing[_EVENT_MUTE])
+                                {
+                                    try
+                                    {
+                                        AimoFX.Color eventColor = new AimoFX.Color(circleMuteEvent.GetColorAtPoint(now, color));
+                                        if (eventColor != null)
+                                        {
+                                            color = eventColor;
+                                            bColorWasSet = true;
+                                        }
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        Logger.Write(Logger.Level.WARNING, ex);
+                                    }
+                                }
+
                                 // A pixel that no layer coloured keeps its value from the previous
                                 // frame. Only on the very first frame does it fall back to opaque
                                 // black.
@@ -492,9 +533,15 @@ namespace AimoEffect
         // 6 - event color B
         public void SendEvent(byte eventNum, int additionalInfo, byte speed, int PID, byte eventColorRed, byte eventColorGreen, byte eventColorBlue)
         {
-            // Event numbers without a case here, such as mute, timeout or volume, are ignored.
+            // Event numbers without a case here, such as timeout or volume, are ignored.
             switch (eventNum)
             {
+                case _EVENT_MUTE:
+                    // 1 mutes, 0 unmutes.
+                    circleMuteEvent.Call(Convert.ToBoolean(additionalInfo));
+
+                    playing[_EVENT_MUTE] = true;
+                    break;
                 case _EVENT_SCROLL:
                     playing[_EVENT_SCROLL] = true;
                     light.MoveBy(additionalInfo);

@@ -26,7 +26,7 @@ namespace AimoEffect.Events
         private readonly Color _NEW_COLOR = new Color(50, 162, 219, 255);
         private readonly int _TIME_TO_START_RETREATING = 50;
 
-        private AimoEffect.Helper.Timer timer = new AimoEffect.Helper.Timer();
+        private Helper.Timer timer = new Helper.Timer();
         #endregion Variables
 
 

@@ -28,7 +28,7 @@ namespace AimoEffect.Events
         private int iDiameter;
         private int iDirection = 1;
 
-        private AimoEffect.Helper.Timer tickTimer = new AimoEffect.Helper.Timer();
+        private Helper.Timer tickTimer = new Helper.Timer();
         private bool first = true;
         #endregion Variables
 

@@ -32,7 +32,7 @@ namespace AimoEffect.Helper
                     // This must follow Initialize, which sets firstCall back to true. The first
                     // call returns 0 and restarts timing from now.
                     this.firstCall = false;
-                    this.firstCallTick = Environment.TickCount;
+                    this.TickCount = Environment.TickCount;
                 }else
                 {
                     int now = Environment.TickCount;
@@ -79,10 +79,10 @@ namespace AimoEffect.Helper
             }
             else
             {
-                // The tick counter wrapped past int.MaxValue, so add the distance up to MaxValue
-                // and up from MinValue. For example, b = MaxValue-5 and a = MinValue+3 give 5 + 3
-                // = 8.
-                return a - int.MinValue + (int.MaxValue - b);
+                // The tick counter wrapped past int.MaxValue, so add the distance up to MaxValue,
+                // the step from MaxValue to MinValue and the distance up from MinValue. For
+                // example, b = MaxValue-5 and a = MinValue+3 give 5 + 1 + 3 = 9.
+                return a - int.MinValue + (int.MaxValue - b) + 1;
             }
         }
     }
