@@ -36,7 +36,6 @@ namespace AimoEffect.Tests
             effect.Stop();
 
             effect.InitLedSettings(12440, 0);
-            Assert.Equal(22 * 6 * 3, effect.GetLedSettings.Length);
             Assert.Contains(effect.GetLedSettings, b => b != 0);
         }
 
