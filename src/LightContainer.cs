@@ -67,9 +67,7 @@ namespace AimoEffect
                 {
                     if (light != null)
                     {
-                        // The passed speed is ignored and every light moves at a fixed 0.66
-                        // modifier.
-                        light.MoveLightVivid(0.66f);
+                        light.MoveLightVivid(speed);
                     }
                 }
             }

@@ -59,12 +59,19 @@ namespace AimoEffect.Tests
         [Fact]
         public void SetSpeedSetsTheSpeedTheLightsMoveAt()
         {
-            var effect = NewEffect(12440);
-            Assert.Equal(0.4f, Field<float>(effect, "fSpeed"));
+            Assert.True(DistanceMovedAt(10) > 5 * DistanceMovedAt(1));
+        }
 
-            effect.SetSpeed(7);
-
-            Assert.Equal(0.7f, Field<float>(effect, "fSpeed"), 5);
+        private static double DistanceMovedAt(byte speed)
+        {
+            var effect = NewEffect(12580);
+            var light = Field<Light[]>(Field<LightContainer>(effect, "light"), "lights")[0];
+            var start = Field<Point>(light, "currentPosition");
+            effect.SetSpeed(speed);
+            effect.Start();
+            Thread.Sleep(1000);
+            effect.Stop();
+            return start.DistanceTo(Field<Point>(light, "currentPosition"));
         }
 
         [Fact]

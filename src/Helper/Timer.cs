@@ -32,7 +32,7 @@ namespace AimoEffect.Helper
                     // This must follow Initialize, which sets firstCall back to true. The first
                     // call returns 0 and restarts timing from now.
                     this.firstCall = false;
-                    this.TickCount = Environment.TickCount;
+                    this.firstCallTick = Environment.TickCount;
                 }else
                 {
                     int now = Environment.TickCount;
