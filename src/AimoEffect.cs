@@ -187,7 +187,7 @@ namespace AimoEffect
             Helpers.Output("AimoEffect.UpdatePIDs:: {0}", string.Join(",", Array.ConvertAll(pids, (x) => { return x.ToString("X4"); })) );
 
             Engine.UpdateDevices(pids, 2, true);
-            var sPids = Helpers.ToStringArray(pids);
+            sPids = Helpers.ToStringArray(pids);
             light.UpdatePIDs(pids);
             // The frame geometry, the light boundaries and the PIDs of the events are changed
             // under the lock shared with LightContainer.
@@ -384,15 +384,19 @@ namespace AimoEffect
                             light.MoveLightVivid(fSpeed * _fInternalSpeed );
 
                         // Tick returns true when an effect has finished, which clears its playing
-                        // flag.
-                        if (playing[_EVENT_DPI])
-                            playing[_EVENT_DPI] = !dpiEvent.Tick();
-                        if (playing[_EVENT_CLICK])
-                            playing[_EVENT_CLICK] = !clickImpulseEvent.Tick();
-                        if (playing[_EVENT_EASY_SHIFT])
-                            playing[_EVENT_EASY_SHIFT] = !easyShiftEvent.Tick();
-                        if (playing[_EVENT_MUTE])
-                            playing[_EVENT_MUTE] = !circleMuteEvent.Tick();
+                        // flag. SendEvent sets the flags on the caller's thread, so both hold the
+                        // lock, and an event sent during a tick is not cleared as finished.
+                        lock (threadLock)
+                        {
+                            if (playing[_EVENT_DPI])
+                                playing[_EVENT_DPI] = !dpiEvent.Tick();
+                            if (playing[_EVENT_CLICK])
+                                playing[_EVENT_CLICK] = !clickImpulseEvent.Tick();
+                            if (playing[_EVENT_EASY_SHIFT])
+                                playing[_EVENT_EASY_SHIFT] = !easyShiftEvent.Tick();
+                            if (playing[_EVENT_MUTE])
+                                playing[_EVENT_MUTE] = !circleMuteEvent.Tick();
+                        }
 
                         for (int i = 0; i < size.Height; ++i)
                         {
@@ -511,8 +515,12 @@ namespace AimoEffect
                         curentFrame++;
 
                         // The frame is cloned so that later writes to frame do not change frames
-                        // already queued for the render thread.
-                        frameBuffer.Enqueue((AimoFX.Color[,])frame.Clone());
+                        // already queued for the render thread. The queue is shared with that
+                        // thread, so it is used under the lock.
+                        lock (threadLock)
+                        {
+                            frameBuffer.Enqueue((AimoFX.Color[,])frame.Clone());
+                        }
                             
                         // Production waits 33 ms per frame and rendering waits 34 ms per frame, so
                         // both run at roughly 30 frames per second.
@@ -533,38 +541,42 @@ namespace AimoEffect
         // 6 - event color B
         public void SendEvent(byte eventNum, int additionalInfo, byte speed, int PID, byte eventColorRed, byte eventColorGreen, byte eventColorBlue)
         {
-            // Event numbers without a case here, such as timeout or volume, are ignored.
-            switch (eventNum)
+            // Event numbers without a case here, such as timeout or volume, are ignored. The lock
+            // keeps the events and their flags from changing during the effect thread's tick.
+            lock (threadLock)
             {
-                case _EVENT_MUTE:
-                    // 1 mutes, 0 unmutes.
-                    circleMuteEvent.Call(Convert.ToBoolean(additionalInfo));
+                switch (eventNum)
+                {
+                    case _EVENT_MUTE:
+                        // 1 mutes, 0 unmutes.
+                        circleMuteEvent.Call(Convert.ToBoolean(additionalInfo));
 
-                    playing[_EVENT_MUTE] = true;
-                    break;
-                case _EVENT_SCROLL:
-                    playing[_EVENT_SCROLL] = true;
-                    light.MoveBy(additionalInfo);
-                    break;
-                case  _EVENT_CLICK:
-                    if (PID == 12410) //workaround for PID 12410
-                        --additionalInfo;
+                        playing[_EVENT_MUTE] = true;
+                        break;
+                    case _EVENT_SCROLL:
+                        playing[_EVENT_SCROLL] = true;
+                        light.MoveBy(additionalInfo);
+                        break;
+                    case  _EVENT_CLICK:
+                        if (PID == 12410) //workaround for PID 12410
+                            --additionalInfo;
 
-                    clickImpulseEvent.SendClick(additionalInfo, PID);
+                        clickImpulseEvent.SendClick(additionalInfo, PID);
 
-                    playing[_EVENT_CLICK] = true;
-                    break;
-                case _EVENT_DPI:
-                    // Any non-zero additionalInfo is read as true.
-                    dpiEvent.Call(new AimoFX.Color(eventColorRed, eventColorGreen, eventColorBlue, 255), Convert.ToBoolean(additionalInfo));
+                        playing[_EVENT_CLICK] = true;
+                        break;
+                    case _EVENT_DPI:
+                        // Any non-zero additionalInfo is read as true.
+                        dpiEvent.Call(new AimoFX.Color(eventColorRed, eventColorGreen, eventColorBlue, 255), Convert.ToBoolean(additionalInfo));
 
-                    playing[_EVENT_DPI] = true;
-                    break;
-                case _EVENT_EASY_SHIFT:
-                    easyShiftEvent.Call(additionalInfo, PID, speed);
+                        playing[_EVENT_DPI] = true;
+                        break;
+                    case _EVENT_EASY_SHIFT:
+                        easyShiftEvent.Call(additionalInfo, PID, speed);
 
-                    playing[_EVENT_EASY_SHIFT] = true;
-                    break;
+                        playing[_EVENT_EASY_SHIFT] = true;
+                        break;
+                }
             }
         }
 
@@ -575,12 +587,16 @@ namespace AimoEffect
             {
                 if (bRunning)
                 {
-                    if (frameBuffer.Count > 0)
+                    AimoFX.Color[,] cFrame = null;
+                    // The queue is shared with the effect thread and Reset, so it is read under
+                    // the lock.
+                    lock (threadLock)
                     {
-                        AimoFX.Color[,] cFrame = frameBuffer.Dequeue();
-                        if(cFrame != null)
-                            Engine.Render( cFrame, true);                        
+                        if (frameBuffer.Count > 0)
+                            cFrame = frameBuffer.Dequeue();
                     }
+                    if(cFrame != null)
+                        Engine.Render( cFrame, true);
                     
                     Thread.Sleep(34);
                 }

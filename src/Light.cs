@@ -249,8 +249,9 @@ namespace AimoEffect
             var border = allColors[(AllColorArrayPosition + (allColors.Length / 4)) % allColors.Length];
             var center = allColors[AllColorArrayPosition];
             // A quarter cosine falloff: alpha 1 at the center, 0 at one radius and beyond; at half
-            // the radius it is about 0.71.
-            var a = (float)Math.Max(0, Math.Cos(distance / this.radius * (Math.PI / 2.0)));
+            // the radius it is about 0.71. The distance is capped at the radius, so the periodic
+            // cosine does not rise again beyond it.
+            var a = (float)Math.Max(0, Math.Cos(Math.Min(1, distance / this.radius) * (Math.PI / 2.0)));
             var c = new Color(center);
             c.A = a;
             var b = new Color(border);
@@ -391,8 +392,8 @@ namespace AimoEffect
                 maxX = (int)this.theoreticalFrameSize.Width;
                 minY = 0;
                 maxY = (int)this.theoreticalFrameSize.Height;
-                // Length of the vector (minY, maxX); with minY at 0 this equals the frame width.
-                this.longestLineInRect = new Vector(minY, maxX).Length;
+                // The diagonal of the bounds, the longest line that fits in them.
+                this.longestLineInRect = new Vector(maxX - minX, maxY - minY).Length;
                 Console.WriteLine("Max Distance: {0}", this.longestLineInRect);
             }
             catch (Exception)

@@ -37,6 +37,12 @@ namespace AimoEffect.Tests
 
             effect.InitLedSettings(12440, 0);
             Assert.Contains(effect.GetLedSettings, b => b != 0);
+
+            // Past its radius of 15 a light shows its border colour, however far the point.
+            var light = Field<Light[]>(Field<LightContainer>(effect, "light"), "lights")[0];
+            var edge = light.GetColorAtDistance(15);
+            var far = light.GetColorAtDistance(54);
+            Assert.Equal(new[] { edge.R, edge.G, edge.B }, new[] { far.R, far.G, far.B });
         }
 
         [Fact]

@@ -47,6 +47,8 @@ namespace AimoEffect.Tests
             var effect = NewEffect(12440);
             var dpi = Field<DpiEvent>(effect, "dpiEvent");
             effect.SendEvent(1, 1, 0, 0, 0, 255, 0);
+            // Outside every ring the base colour stays, even in the far corner.
+            Assert.Equal(0f, dpi.GetColorAtPoint(new Point(47, 26), Blue).G);
             for (int i = 0; i < 6; i++)
                 dpi.Tick();
 
@@ -94,6 +96,17 @@ namespace AimoEffect.Tests
                 done = shift.Tick();
             }
             Assert.True(done);
+
+            // The plain easy shift ring retreats 50 ms after its call, however often it ticks.
+            var plain = new EasyShiftEvent(new[] { "3098" });
+            plain.Call(100, 12440);
+            done = false;
+            for (int i = 0; i < 100 && !done; i++)
+            {
+                Thread.Sleep(10);
+                done = plain.Tick();
+            }
+            Assert.True(done);
         }
 
         [Fact]
@@ -114,6 +127,11 @@ namespace AimoEffect.Tests
             var rotated = (Point)position.GetValue(light);
             Assert.Equal(9.075, rotated.X, 3);
             Assert.Equal(4.427, rotated.Y, 3);
+
+            // Odd changes move the scroll offset vertically, in the change's direction.
+            var scroll = new ScrollEvent(new Size(48, 27));
+            scroll.SendScroll(-1);
+            Assert.Equal(new Point(0, -1), scroll.GetNewPoint(new Point(0, 0)));
         }
 
         [Fact]

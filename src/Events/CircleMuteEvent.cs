@@ -51,6 +51,7 @@ namespace AimoEffect.Events
             _RING_MINIMUM_SIZE = Math.Max(0, _RING_MAXIMUM_SIZE / 15);
             Console.WriteLine("_RING_MAXIMUM_SIZE: {0}, _RING_MINIMUM_SIZE: {1}", _RING_MAXIMUM_SIZE, _RING_MINIMUM_SIZE);
             var rect = Engine.GetRectOfActualFrame(pids);
+            this.onlyKhan = false;
             // Device list entries here are hex strings, unlike the integer ids used elsewhere.
             if (pids.Contains("307A"))
             {
@@ -111,7 +112,7 @@ namespace AimoEffect.Events
                 if (direction > 0)
                     fSpeed += 0.05f;
                 if (direction < 0)
-                    fSpeed -= 0.05f;
+                    fSpeed = Math.Max(0.05f, fSpeed - 0.05f);
             }
             else
             {

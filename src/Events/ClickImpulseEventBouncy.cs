@@ -61,17 +61,18 @@ namespace AimoEffect.Events
         public void SendClick(int ledNum, int pid)
         {
             var pt = AimoFX.Engine.GetLedPoint(ledNum, pid);
-            // A repeat click at an existing ring's LED only refreshes that ring's time.
+            // A repeat click at an existing ring's LED only refreshes that ring's time. The lookup
+            // is under the mutex, so Tick cannot remove the ring between the check and the use.
+            mut.WaitOne();
             if (!this.rings.ContainsByPosition(pt))
             {
-                mut.WaitOne();
                 this.rings.Add(new Ring(pt, 0));
-                mut.ReleaseMutex();
             }
             else
             {
                 this.rings.GetRingByPosition(pt).Tick();
             }
+            mut.ReleaseMutex();
         }
 
         /// <summary>

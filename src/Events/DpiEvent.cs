@@ -135,8 +135,9 @@ namespace AimoEffect.Events
         }
         
         /// <summary>
-        /// DistanceToRing is signed, so the ring with the smallest value below the point's distance
-        /// from the centre wins. idx stays -1 when no ring qualifies, and the base color is kept.
+        /// DistanceToRing is signed and negative outside a ring. Among the rings that hold the point,
+        /// the one whose edge is nearest wins if its value is below the point's distance from the
+        /// centre. idx stays -1 when no ring qualifies, and the base color is kept.
         /// </summary>
         public Color GetColorAtPoint(Point pt, Color effectColorAtPoint)
         {
@@ -145,7 +146,7 @@ namespace AimoEffect.Events
             for (int i = 0; i < rings.Count; i++)
             {
                 double altD = rings[i].DistanceToRing(pt, _MIDDLE_POINT);
-                if (altD < d)
+                if (altD >= 0 && altD < d)
                 {
                     d = altD;
                     idx = i;

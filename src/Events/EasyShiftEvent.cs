@@ -60,7 +60,7 @@ namespace AimoEffect.Events
         {
             bool finished = false;
 
-            if (timer.Delta > _TIME_TO_START_RETREATING)
+            if (timer.TickAge > _TIME_TO_START_RETREATING)
             {
                 ringSize -= _RING_INCREASE * 2;
                 if (ringSize <= 0)

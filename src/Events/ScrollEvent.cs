@@ -22,12 +22,11 @@ namespace AimoEffect.Events
         }
 
         /// <summary>
-        /// Odd values move Y and even values move X, with the sign choosing the way. In C#, -1 % 2
-        /// is -1, so negative odd values take the X branch.
+        /// Odd values move Y and even values move X, with the sign choosing the way.
         /// </summary>
         public void SendScroll(int direction)
         {
-            if (direction % 2 == 1)
+            if (direction % 2 != 0)
             {
                 if (direction > 0)
                 {
