@@ -341,12 +341,12 @@ namespace AimoEffect
             {
                 lock (threadLock)
                 {
-                    var pidA = Engine.GetLedData(pid.ToString("X4"));
+                    var ledData = Engine.GetLedData(pid.ToString("X4"));
 
                     // The cloned array means ledSetting does not share storage with the engine's
                     // buffer. If an ArgumentException is thrown, ledSetting keeps its previous
                     // contents.
-                    ledSetting = (byte[])pidA.Clone();
+                    ledSetting = (byte[])ledData.Clone();
                 }
             }
             catch (System.ArgumentException e)
@@ -701,7 +701,7 @@ namespace AimoEffect
 
             isStarted = true;
 
-            #region "zamialeg"
+            #region Steps
 
             // Once the remaining gap is smaller than one step, the component snaps to its target
             // and is marked finished, so it stops changing.
@@ -787,7 +787,7 @@ namespace AimoEffect
         public static void Output(object msg, params object[] args)
         {
             // A bool passed as the last argument acts as a switch: false suppresses the message.
-            bool tmp = true;
+            bool show = true;
            
             int i = args.Length;
             string fMsg = msg.ToString();
@@ -797,7 +797,7 @@ namespace AimoEffect
                 object obj = args[args.Length - 1];
                 if (obj != null && obj.GetType() == typeof(bool))
                 {
-                    tmp = (bool)obj;
+                    show = (bool)obj;
                 }
             }
 
@@ -820,7 +820,7 @@ namespace AimoEffect
                     args[j] = "NULL";
                 }
             }
-            if (bUseOutput && tmp )
+            if (bUseOutput && show )
                 System.Console.WriteLine(String.Format(fMsg, args));
         }
 

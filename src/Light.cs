@@ -150,14 +150,14 @@ namespace AimoEffect
             int type = Math.Abs(change) % 3;
             if (type == 0)
             {
-                double allMatrix = 15;
+                double angle = 15;
                 if (change > 0)
                 {
-                    RotatePoint(ref newCenter, allMatrix);
+                    RotatePoint(ref newCenter, angle);
                 }
                 else
                 {
-                    RotatePoint(ref newCenter, -allMatrix);
+                    RotatePoint(ref newCenter, -angle);
                 }
             }
             //vertical
@@ -304,7 +304,7 @@ namespace AimoEffect
         private void RollNewTravelLocation(int minimumDistance = 0, int maximumDistance = 300, bool first = false)
         {
             startPosition = currentPosition;
-            var allX = new Point[] {
+            var targets = new Point[] {
                 new Point(rng.Next(maxX * 2/3, maxX * 4 / 5), rng.Next(maxY * 3/4 , maxY * 9 / 10)),
                 new Point(rng.Next(maxX / 5, maxX / 3), rng.Next(maxY * 3/4, maxY * 9 / 10)),
                 new Point(rng.Next(maxX / 5, maxX / 3), rng.Next(maxY / 10, maxY / 4)),
@@ -317,14 +317,14 @@ namespace AimoEffect
             }
             else
             {
-                newPoint = allX[rng.Next(0, 4)];
+                newPoint = targets[rng.Next(0, 4)];
             }
             var dist = startPosition.DistanceTo(newPoint);
             // Rerolls until the target is at least 5 units away, so a leg never has near-zero
             // length.
             while (dist < 5)
             {
-                newPoint = allX[rng.Next(0, 4)];
+                newPoint = targets[rng.Next(0, 4)];
                 dist = startPosition.DistanceTo(newPoint);
             }
             // Measured from the previous target, which is close to the current position once a leg

@@ -10,14 +10,14 @@ namespace AimoEffect
         {
             // The harness starts with one device list, then swaps it before starting, to exercise
             // the update path.
-            var pids2 = new[] { 12440, 14800, 11815 };
-            var x = new AimoEffect();
-            x.Init(pids2, true);
+            var pids = new[] { 12440, 14800, 11815 };
+            var effect = new AimoEffect();
+            effect.Init(pids, true);
             AimoFX.Engine.PaintProjectors(@"D:/projector_with_headset.txt");
             
-            x.UpdatePIDs(new int[] { 12580, 12440 });
+            effect.UpdatePIDs(new int[] { 12580, 12440 });
             System.Threading.Thread.Sleep(2000);
-            x.Start();
+            effect.Start();
             while (!false)
             {
                 if (Console.KeyAvailable)
@@ -31,18 +31,18 @@ namespace AimoEffect
                     {
                         // The left arrow sends event 6 for device 12570; the U key shrinks the
                         // device list at runtime.
-                        x.SendEvent(6, 100, 0, 12570, 0, 0, 0);
+                        effect.SendEvent(6, 100, 0, 12570, 0, 0, 0);
                     }
                     else if (key.Key == ConsoleKey.U)
                     {
-                        x.UpdatePIDs(new int[] { 12580 });
+                        effect.UpdatePIDs(new int[] { 12580 });
                     }
                 }
                 // The short sleep keeps the polling loop from spinning a core at full load.
                 System.Threading.Thread.Sleep(1);
             }
             Console.WriteLine("stopped");
-            x.Stop();
+            effect.Stop();
         }
     }
 }

@@ -26,7 +26,7 @@ namespace AimoEffect.Events
         /// Call adds rings and Tick removes them, both under mut. GetColorAtPoint reads the list
         /// without taking the lock.
         /// </summary>
-        private List<Ring2> rings;
+        private List<DpiRing> rings;
         private const int _INACTIVE_TICK_MAXIMUM = 20;
         Mutex mut = new Mutex();
         #endregion Variables
@@ -38,7 +38,7 @@ namespace AimoEffect.Events
         {
             Logger.Write(Logger.Level.DEBUG, "DpiEvent");
 
-            rings = new List<Ring2>();
+            rings = new List<DpiRing>();
             Rect r = Engine.GetRectOfActualFrame(pids);
             // The larger side of the frame is at least half its diagonal, so a ring of this size
             // from the centre covers every corner. For example, a 100x40 frame gives 100.
@@ -64,14 +64,14 @@ namespace AimoEffect.Events
                 //dpi up
                 Console.WriteLine("Adding up ring");
                 mut.WaitOne();
-                rings.Add(new Ring2(ringId, 1, ringColor, true, 1));
+                rings.Add(new DpiRing(ringId, 1, ringColor, true, 1));
                 mut.ReleaseMutex();
             }
             else
             {
                 Console.WriteLine("Adding down ring");
                 mut.WaitOne();
-                rings.Add(new Ring2(ringId, ringMaxSize, ringColor, true, -1));
+                rings.Add(new DpiRing(ringId, ringMaxSize, ringColor, true, -1));
                 mut.ReleaseMutex();
             }
             // Ids grow by one on every call, whichever the direction.
@@ -99,7 +99,7 @@ namespace AimoEffect.Events
             {
                 try
                 {
-                    Ring2 current = rings[i];
+                    DpiRing current = rings[i];
                     Console.WriteLine("ring[{0}].Size: {1}, active: {2}, direction: {3}", rings.Count, current.Size, current.IsActive, current.Direction);
                     current.Size += _INCREMENT_STEP * current.Direction;
 
@@ -210,7 +210,7 @@ namespace AimoEffect.Events
         #endregion Private Methods
     }
 
-    class Ring2
+    class DpiRing
     {
         #region Variables
 
@@ -261,7 +261,7 @@ namespace AimoEffect.Events
 
         #region Public Methods
 
-        public Ring2(int id, int size, Color ringColor, bool isActive, int direction)
+        public DpiRing(int id, int size, Color ringColor, bool isActive, int direction)
         {
             InactiveTick = 1;
             this.id = id;
