@@ -287,7 +287,7 @@ namespace AimoEffect
                 fSpeed = pSpeed / 10.0f;
             }
 
-            Logger.Write(Logger.Level.DEBUG, "AimoEffect::SetSpeed Set speed to: {0}; given parameter was: {1}", fSpeed, (int)pSpeed);
+            Logger.Write(Logger.Level.DEBUG, "AimoEffect::SetSpeed Set speed to: {0}; given parameter was: {1}", fSpeed, pSpeed);
         }
 
         public void SetBrightness(byte pBrightness)
@@ -303,8 +303,8 @@ namespace AimoEffect
              
             }
 
-            Logger.Write(Logger.Level.DEBUG, "AimoEffect::SetBrightness Set brightness to: {0}; given parameter was: {1}", fBri, (int)pBrightness);
-            Console.WriteLine("AimoEffect::SetBrightness Set brightness to: {0}; given parameter was: {1}", fBri, (int)pBrightness);
+            Logger.Write(Logger.Level.DEBUG, "AimoEffect::SetBrightness Set brightness to: {0}; given parameter was: {1}", fBri, pBrightness);
+            Console.WriteLine("AimoEffect::SetBrightness Set brightness to: {0}; given parameter was: {1}", fBri, pBrightness);
         }
 
         public void SetColorTheme(byte pMinR, byte pMinG, byte pMinB, byte pMaxR, byte pMaxG, byte pMaxB, float pSpeed)
@@ -789,10 +789,9 @@ namespace AimoEffect
             // A bool passed as the last argument acts as a switch: false suppresses the message.
             bool show = true;
            
-            int i = args.Length;
             string fMsg = msg.ToString();
 
-            if (i > 0)
+            if (args.Length > 0)
             {
                 object obj = args[args.Length - 1];
                 if (obj != null && obj.GetType() == typeof(bool))

@@ -129,11 +129,10 @@ namespace AimoEffect
             var cos = Math.Cos(rotationAngle);
             var negSin = -1.0 * Math.Sin(rotationAngle);
             var sin = Math.Sin(rotationAngle);
-            var fourthMatrixElement = cos;
             // Standard 2D rotation about (pivotX, pivotY): translate to the pivot, rotate,
             // translate back.
             var newX = (cos * pt.X) + (negSin * pt.Y) + (pivotX - (cos * pivotX) - (negSin * pivotY));
-            var newY = (sin * pt.X) + (fourthMatrixElement * pt.Y) + (pivotY - (sin * pivotX) - (fourthMatrixElement * pivotY));
+            var newY = (sin * pt.X) + (cos * pt.Y) + (pivotY - (sin * pivotX) - (cos * pivotY));
             pt.X = newX;
             pt.Y = newY;
         }
@@ -245,7 +244,6 @@ namespace AimoEffect
 
         public Color GetColorAtDistance(double distance)
         {
-            Color ct = new AimoFX.Color(0, 0, 0, 255);
             var border = allColors[(AllColorArrayPosition + (allColors.Length / 4)) % allColors.Length];
             var center = allColors[AllColorArrayPosition];
             // A quarter cosine falloff: alpha 1 at the center, 0 at one radius and beyond; at half
@@ -258,8 +256,7 @@ namespace AimoEffect
             b.A = (float)(1.0 - a);
             // Center and border hues are blended by complementary alphas, then saturated by the
             // factor NextColor computes.
-            var c1 = Color.BlendByAlpha(c, b).Saturate(this.saturationIncForCurrentColor, this.parent.Brightness);
-            return c1;
+            return Color.BlendByAlpha(c, b).Saturate(this.saturationIncForCurrentColor, this.parent.Brightness);
         }
         public Color GetColorAtPoint(Point pt, Size maxSize)
         {
@@ -275,12 +272,12 @@ namespace AimoEffect
         private void CreateAllColors()
         {
             allColors = new Color[180];
-            float ifrac = (float)1.0 / 180.0f;
+            float ifrac = 1f / this.allColors.Length;
             for (int i = 0; i < this.allColors.Length; i++)
             {
                 // 180 hues spread evenly across the wheel at full saturation and value 0.5, two
                 // degrees per entry.
-                allColors[i] = Color.FromHSV((i * ifrac), (float)1.0, (float)0.5);
+                allColors[i] = Color.FromHSV((i * ifrac), 1f, 0.5f);
             }
         }
         #endregion
@@ -295,7 +292,7 @@ namespace AimoEffect
                 AllColorArrayPosition = 0;
             }
             // Saturation falls linearly from 1 at index 0 to about 0.7 near the end of the table.
-            this.saturationIncForCurrentColor = Mathfx.Lerp(1f, 0.7f, (float)this.AllColorArrayPosition / (float)this.allColors.Length);
+            this.saturationIncForCurrentColor = Mathfx.Lerp(1f, 0.7f, (float)this.AllColorArrayPosition / this.allColors.Length);
         }
         /// <summary>
         /// The new leg always starts from the current position; targets are drawn from four corner
@@ -313,7 +310,6 @@ namespace AimoEffect
             if (first)
             {
                 newPoint = new Point(0, 0);
-                first = false;
             }
             else
             {

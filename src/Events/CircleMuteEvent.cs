@@ -206,7 +206,7 @@ namespace AimoEffect.Events
                 {
                     // On this device the ring tints everything inside it in proportion to its
                     // current size.
-                    dcFactor = (float)this.iRingSize / (float)_RING_MAXIMUM_SIZE;
+                    dcFactor = (float)this.iRingSize / _RING_MAXIMUM_SIZE;
                     var c1 = new Color(eventColor);
                     c1.A = dcFactor;
                     var c2 = new Color(effectColorAtPoint);
@@ -221,14 +221,13 @@ namespace AimoEffect.Events
                     c3.A = Mathfx.Coserp(
                         1.0f,
                         0.0f,
-                        Math.Min(1.0f, Mathfx.Coserp(0.0f, 1.0f, Math.Min(1.0f, (float)distance / (float)this.iRingSize))));
+                        Math.Min(1.0f, Mathfx.Coserp(0.0f, 1.0f, Math.Min(1.0f, (float)distance / this.iRingSize))));
                     var baseColor = new Color(effectColorAtPoint);
                     baseColor.A = Mathfx.Coserp(
                         0.0f,
                         1.0f,
-                        Math.Min(1.0f, Mathfx.Coserp(0.0f, 1.0f, Math.Min(1.0f, (float)distance / (float)this.iRingSize))));
-                    var cc = Color.BlendByAlpha(c3, baseColor).Saturate(1f, 0.5f);
-                    return cc;
+                        Math.Min(1.0f, Mathfx.Coserp(0.0f, 1.0f, Math.Min(1.0f, (float)distance / this.iRingSize))));
+                    return Color.BlendByAlpha(c3, baseColor).Saturate(1f, 0.5f);
                 }
             }
             else

@@ -18,8 +18,8 @@ namespace AimoEffect.Events
         private const int _TIME_TO_START_RETREATING = 400;
         private const int _TIME_TO_START_GROWING = 30;
         private double _THRESH = 10;
-        private float _CIRCLE_INCREMENT_STEP = (float)0.035;
-        private float _CIRCLE_DECREMENT_STEP = (float)0.03;
+        private float _CIRCLE_INCREMENT_STEP = 0.035f;
+        private float _CIRCLE_DECREMENT_STEP = 0.03f;
         private bool mouseOnly = false;
         private int direction = 0;
         private System.Threading.Mutex mut = new System.Threading.Mutex();
@@ -42,14 +42,14 @@ namespace AimoEffect.Events
             if (mouseOnly)
             {
                 this._THRESH = 1;
-                this._CIRCLE_INCREMENT_STEP = (float)0.01;
-                this._CIRCLE_DECREMENT_STEP = (float)0.015;
+                this._CIRCLE_INCREMENT_STEP = 0.01f;
+                this._CIRCLE_DECREMENT_STEP = 0.015f;
             }
             else
             {
                 this._THRESH = 10;
-                this._CIRCLE_INCREMENT_STEP = (float)0.035;
-                this._CIRCLE_DECREMENT_STEP = (float)0.03;
+                this._CIRCLE_INCREMENT_STEP = 0.035f;
+                this._CIRCLE_DECREMENT_STEP = 0.03f;
             }
             this.rings.Clear();
         }
@@ -149,11 +149,11 @@ namespace AimoEffect.Events
                         double dcFactorTemp = 0;
                         if (distance < 1)
                         {
-                            dcFactorTemp = ((double)ring.Diameter / (distance)) / (_THRESH * 20);
+                            dcFactorTemp = (ring.Diameter / distance) / (_THRESH * 20);
                         }
                         else
                         {
-                            dcFactorTemp = ((double)ring.Diameter / (distance)) / (_THRESH / 2);
+                            dcFactorTemp = (ring.Diameter / distance) / (_THRESH / 2);
                         }
                         double dcFactor2 = Math.Min(dcFactorTemp, 1);
                         prevAlpha = dcFactor;
@@ -166,11 +166,11 @@ namespace AimoEffect.Events
                         double dcFactorTemp = 0;
                         if (distance < 1)
                         {
-                            dcFactorTemp = ((double)ring.Diameter / (distance)) / (_THRESH * 10);
+                            dcFactorTemp = (ring.Diameter / distance) / (_THRESH * 10);
                         }
                         else
                         {
-                            dcFactorTemp = ((double)ring.Diameter / (distance)) / (_THRESH);
+                            dcFactorTemp = (ring.Diameter / distance) / (_THRESH);
                         }
                         double dcFactor2 = Math.Min(dcFactorTemp, 1);
                         prevAlpha = dcFactor;

@@ -85,8 +85,6 @@ namespace AimoEffect.Events
         /// </summary>
         public bool Tick()
         {
-            bool allInactive = false;
-
             if (rings.Count == 0 || rings == null)
             {
                 return true;
@@ -131,7 +129,7 @@ namespace AimoEffect.Events
             
 
 
-            return allInactive;
+            return false;
         }
         
         /// <summary>

@@ -92,11 +92,11 @@ namespace AimoEffect.Events
             fPassedTimeTotal += tickTimer.DeltaF;
             if (iDirection > 0)
             {
-                iDiameter = (int)Mathfx.Hermite(0, _CIRCLE_MAXIMUM_SIZE, (float)Math.Min(1f,fPassedTimeTotal/_TTL_INCREASING));
+                iDiameter = (int)Mathfx.Hermite(0, _CIRCLE_MAXIMUM_SIZE, Math.Min(1f,fPassedTimeTotal/_TTL_INCREASING));
             }
             else
             {
-                iDiameter = (int)Mathfx.Hermite(_CIRCLE_MAXIMUM_SIZE, 0, (float)Math.Min(1f, fPassedTimeTotal / _TTL_DECREASING));
+                iDiameter = (int)Mathfx.Hermite(_CIRCLE_MAXIMUM_SIZE, 0, Math.Min(1f, fPassedTimeTotal / _TTL_DECREASING));
                 if (iDiameter <= 0)
                 {
                     // Setting first again makes the next press restart tickTimer.
