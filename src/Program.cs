@@ -18,7 +18,7 @@ namespace AimoEffect
             effect.UpdatePIDs(new int[] { 12580, 12440 });
             System.Threading.Thread.Sleep(2000);
             effect.Start();
-            while (!false)
+            while (true)
             {
                 if (Console.KeyAvailable)
                 {
